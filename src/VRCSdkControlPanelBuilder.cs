@@ -38,7 +38,7 @@ namespace VRC.SDKBase.Editor
 
     public static class VRC_EditorTools
     {
-        [Obsolete]
+        [Obsolete("SDK2 is not supported.")]
         public static bool IsSDK2() => PlayerSettings.GetScriptingDefineSymbolsForGroup(BuildTargetGroup.Standalone).Split(';').Contains("VRC_SDK_VRCSDK2");
     }
 }

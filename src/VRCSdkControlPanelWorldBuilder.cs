@@ -225,8 +225,7 @@ namespace VRC.SDK3.Editor
         [MustUseReturnValue]
         public async Task<string> Build()
         {
-            string result = await BuildAllScenes(false);
-            return result;
+            return await BuildAllScenes(false);
         }
 
         public async Task BuildAndUpload(VRCWorld world, string thumbnailPath = null, CancellationToken cancellationToken = default)
@@ -264,7 +263,7 @@ namespace VRC.SDK3.Editor
 
         public async Task BuildAndTest()
         {
-            string result = await BuildAllScenes(true);
+            await BuildAllScenes(true);
         }
 
         public Task TestLastBuild()

@@ -184,17 +184,17 @@ namespace VRC.SDK3.Editor
             uploadDisabledText.style.display = enableWorldReloadToggle.value ? DisplayStyle.None :
                 DisplayStyle.Flex;
 
-            numClientsField.RegisterCallback(new EventCallback<ChangeEvent<int>>((evt) =>
+            numClientsField.RegisterCallback<ChangeEvent<int>>(evt =>
             {
                 _builder.numClients = evt.newValue;
-            }));
+            });
 
-            forceNonVrToggle.RegisterCallback(new EventCallback<ChangeEvent<bool>>((evt) =>
+            forceNonVrToggle.RegisterCallback<ChangeEvent<bool>>(evt =>
             {
                 _builder.forceNonVR = evt.newValue;
-            }));
+            });
             
-            enableWorldReloadToggle.RegisterCallback(new EventCallback<ChangeEvent<bool>>((evt) =>
+            enableWorldReloadToggle.RegisterCallback<ChangeEvent<bool>>(evt =>
             {
                 _builder.enableWorldReload = evt.newValue;
                 
@@ -202,7 +202,7 @@ namespace VRC.SDK3.Editor
                 localTestDisabledText.style.display = evt.newValue ? DisplayStyle.None : DisplayStyle.Flex;
                 uploadDisabledBlock.style.display = evt.newValue ? DisplayStyle.None : DisplayStyle.Flex;
                 uploadDisabledText.style.display = evt.newValue ? DisplayStyle.None : DisplayStyle.Flex;
-            }));
+            });
         }
 
         public virtual void SetupExtraPanelUI(){}

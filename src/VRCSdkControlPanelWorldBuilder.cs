@@ -35,8 +35,8 @@ namespace VRC.SDK3.Editor
         protected VRCSdkControlPanel _builder;
         protected VRC_SceneDescriptor[] _scenes;
 
-        protected   UIElementVisualElement   _v3Block;
-        protected   PipelineManager[]   _pipelineManagers;
+        protected UIElementVisualElement _v3Block;
+        protected PipelineManager[] _pipelineManagers;
 
         struct ProgressBarStateData
         {

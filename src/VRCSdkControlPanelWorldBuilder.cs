@@ -50,9 +50,7 @@ namespace VRC.SDK3.Editor
             
             public static implicit operator ProgressBarStateData(bool visible)
             {
-                ProgressBarStateData p = new ProgressBarStateData();
-                p._visible = visible;
-                return p;
+                return new ProgressBarStateData { _visible = visible };
             }
         }
         
